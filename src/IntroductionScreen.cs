@@ -113,11 +113,6 @@ public class IntroductionScreen : MonoBehaviour {
 
         if (needCheckS == true)
         {
-            bubble11E.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "Molt bé! Molta sort en l'operació!";
-            nextB.SetActive(true);
-            needCheckS = false;
-            currentBubble = 13;
-
             // Shake testing runs only after more than 40 frames since the last detected shake.
             // next() presets 40, so the first frame after the prompt is tested.
             checkShake++;
