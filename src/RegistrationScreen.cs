@@ -77,8 +77,8 @@ public class RegistrationScreen : MonoBehaviour {
 	}
 
 	private void showMessage (string message) {
-		error.GetComponentInChildren<Text>().text = message;
 		error.SetActive(true);
+		error.GetComponentInChildren<Text>().text = message;
 		Invoke("hideError", 3f);
 	}
 
