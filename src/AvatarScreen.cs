@@ -155,9 +155,9 @@ public class AvatarScreen : MonoBehaviour{
 
     	{
 
-    	    error.GetComponentInChildren<Text>().text = "Si us plau, comprova la connexió a Internet.";
-
         	error.SetActive(true);
+
+    	    error.GetComponentInChildren<Text>().text = "Si us plau, comprova la connexió a Internet.";
 
 			// The message hides itself after 3 seconds.
 			Invoke("hideError", 3.0f);
@@ -168,9 +168,9 @@ public class AvatarScreen : MonoBehaviour{
 
 			{
 
-		         error.GetComponentInChildren<Text>().text = "Introdueix el teu nom per continuar!";
-
 				error.SetActive(true);
+
+		         error.GetComponentInChildren<Text>().text = "Introdueix el teu nom per continuar!";
 
 				Invoke("hideError", 3.0f);		
 
