@@ -12,6 +12,7 @@ public class ToggleButton : MonoBehaviour
     {
         panel = GameObject.FindGameObjectWithTag("panel").GetComponent<PanelControl>();
         ck = gameObject.GetComponent<Button>();
+        ck.onClick.AddListener(() => { Clicked(); });
     }
 
     /// <summary>
