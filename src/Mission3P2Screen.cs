@@ -175,9 +175,9 @@ public class Mission3P2Screen : MonoBehaviour
         else
         {
             // Integer Random.Range excludes 100, giving 1..99, so with zero motivation 19 of 99
-            // values pass. Only toggles 3 and 4 can open the chat, and in that case saving waits
-            // until the chat closes.
-            if ((UnityEngine.Random.Range(1, 100) < (20 + game.getEarth().getUMotivation())) && ((usageG.GetComponentsInChildren<Toggle>()[3].isOn) || (usageG.GetComponentsInChildren<Toggle>()[4].isOn)))
+            // values pass. Only toggles 3 and 4 can open the chat (never with the group hidden,
+            // whose toggles are not found), and in that case saving waits until the chat closes.
+            if ((UnityEngine.Random.Range(1, 100) < (20 + game.getEarth().getUMotivation())) && usageG.gameObject.activeSelf && ((usageG.GetComponentsInChildren<Toggle>()[3].isOn) || (usageG.GetComponentsInChildren<Toggle>()[4].isOn)))
             {
                 toBigEarth();
             }
@@ -193,7 +193,7 @@ public class Mission3P2Screen : MonoBehaviour
         // The appliance being edited is the one still tagged "appliance". The tag is removed last,
         // so every lookup of it must come before that.
         Appliance ap = GameObject.FindGameObjectWithTag("appliance").GetComponent<UsagePanel>().getApp();
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < usageG.GetComponentsInChildren<Toggle>().Length; i++)
         {
             Toggle tog = usageG.GetComponentsInChildren<Toggle>()[i];
             if (tog.isOn)
