@@ -16,8 +16,6 @@ public class DashboardScreensTests : Play
 
     private static string text(string name) { return GameObject.Find(name).GetComponentInChildren<Text>().text; }
 
-    private static bool active(string name) { return GameObject.Find(name) != null; }
-
     private static void acceptMission()
     {
         GameObject canvas = make("AcceptMission", tag: "canvas");
@@ -41,7 +39,7 @@ public class DashboardScreensTests : Play
         acceptMission();
         Assert.Equal("Bogeria Energètica - Missió Psicòleg", text("Title"));
         Assert.StartsWith("Infiltra't com a psicòleg/a", text("Bubble"));
-        Assert.False(active("Ok") || active("Cancel"));
+        Assert.False(shown("Ok") || shown("Cancel"));
         click("Earth");
         Assert.StartsWith("La teva missió és preguntar", text("Bubble"));
         click("Bubble");
@@ -135,7 +133,7 @@ public class DashboardScreensTests : Play
         Assert.False(GameObject.Find("Member2 button").GetComponent<Button>().enabled);
         Assert.False(checkedMember("Member1 button") || checkedMember("User button"));
         Assert.True(GameObject.Find("User button").GetComponent<Button>().enabled);
-        Assert.False(active("Info badge"));
+        Assert.False(shown("Info badge"));
         click("Member1 button");
         sceneLoads("CombinationList");
         Assert.Equal(0, game.getMission(1).getCurrentSelection());
@@ -158,13 +156,13 @@ public class DashboardScreensTests : Play
         game.setCurrentMission(2);
         selectPerson();
         Assert.True(game.getMission(2).isCompleted() && game.getMission(2).hasBadge());
-        Assert.True(active("Info badge"));
+        Assert.True(shown("Info badge"));
         Assert.Equal("Detectiu", text("Label"));
         Assert.Equal("Badge2", GameObject.Find("Icon").GetComponent<Image>().sprite.name);
 
         Host.setReachability(NetworkReachability.NotReachable);
         click("Previous");
-        Assert.True(active("Error2"));
+        Assert.True(shown("Error2"));
         frames(2);
         Assert.Equal("", SceneManager.GetActiveScene().name);
         Host.setReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
@@ -181,7 +179,7 @@ public class DashboardScreensTests : Play
         selectPerson();
         Assert.True(game.getMission(4).isCompleted());
         Assert.False(game.getMission(4).hasBadge());
-        Assert.False(active("Info badge"));
+        Assert.False(shown("Info badge"));
     }
 
     [Fact]
@@ -226,13 +224,13 @@ public class DashboardScreensTests : Play
         game.getMission(3).setBadge(true);
         game.getMission(4).setBadge(true);
         badges();
-        Assert.True(active("Badge1") && active("Badge3") && active("Badge4"));
-        Assert.False(active("Badge2") || active("Badge5"));
+        Assert.True(shown("Badge1") && shown("Badge3") && shown("Badge4"));
+        Assert.False(shown("Badge2") || shown("Badge5"));
         click("Previous");
         sceneLoads("Dashboard");
 
         game.getMission(2).setBadge(true);
         badges();
-        Assert.True(active("Badge2") && active("Badge5"));
+        Assert.True(shown("Badge2") && shown("Badge5"));
     }
 }

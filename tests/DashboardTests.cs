@@ -50,8 +50,6 @@ public class DashboardTests : Play
 
     private static string text(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
 
-    private static bool active(string name) { return GameObject.Find(name) != null; }
-
     private static string info() { return GameObject.Find("Info panel").GetComponentInChildren<Text>().text; }
 
     private void leave() { UnityEngine.Object.Destroy(GameObject.Find("Dashboard")); }
@@ -76,7 +74,7 @@ public class DashboardTests : Play
         Assert.Equal("2", marks(3));
         Assert.Equal("36", marks(4));
         Assert.Equal("8", text("Duration label"));
-        Assert.False(active("Info badge") || active("Error") || active("EarthBig"));
+        Assert.False(shown("Info badge") || shown("Error") || shown("EarthBig"));
         leave();
         complete(1, false);
         dashboard();
@@ -113,7 +111,7 @@ public class DashboardTests : Play
         dashboard();
         Host.setReachability(NetworkReachability.NotReachable);
         click("Ranking button");
-        Assert.True(active("Error"));
+        Assert.True(shown("Error"));
         frames(2);
         Assert.Equal("Badges", SceneManager.GetActiveScene().name);
         Host.setReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
@@ -129,11 +127,11 @@ public class DashboardTests : Play
         dashboard();
         frames();
         click("Mission 2");
-        Assert.True(active("EarthBig") && active("BluePanel"));
+        Assert.True(shown("EarthBig") && shown("BluePanel"));
         Assert.StartsWith("Ja has completat la missió Detectiu!", text("EarthText"));
         frames(3);
         Assert.Equal("", SceneManager.GetActiveScene().name);
-        Assert.False(active("UserT"));
+        Assert.False(shown("UserT"));
         leave();
 
         game.setFinished(true);
@@ -160,20 +158,20 @@ public class DashboardTests : Play
         click("EarthBig");
         Assert.StartsWith("Pots entrar a fer un cop d'ull al rànking", text("EarthText"));
         click("EarthBig");
-        Assert.False(active("EarthBig"));
-        Assert.True(active("EarthSmall"));
-        Assert.False(active("Info badge"));
+        Assert.False(shown("EarthBig"));
+        Assert.True(shown("EarthSmall"));
+        Assert.False(shown("Info badge"));
         leave();
 
         dashboard();
-        Assert.False(active("EarthBig"));
+        Assert.False(shown("EarthBig"));
         leave();
 
         game.setFinished(false);
         game.getMission(4).setBadge(true);
         dashboard();
         for (int i = 0; i < 3; i++) click("EarthBig");
-        Assert.True(active("Info badge"));
+        Assert.True(shown("Info badge"));
         click("CloseBadge");
         sceneLoads("Score");
         Assert.Equal(5, game.getCurrentMission());
@@ -216,13 +214,13 @@ public class DashboardTests : Play
         game.getMission(1).setUnlocked(true);
         game.getMission(3).setUnlocked(true);
         dashboard();
-        Assert.False(active("Info panel"));
+        Assert.False(shown("Info panel"));
         click("Time2");
         Assert.StartsWith("Missió Detectiu\n------------------\n1 dies\n23 hores\n59 minuts\n", info());
         frames(3);
         Assert.True(game.getMission(2).isOnTime());
         click("Ok");
-        Assert.False(active("Info panel"));
+        Assert.False(shown("Info panel"));
 
         Host.setReachability(NetworkReachability.NotReachable);
         click("Time3");

@@ -55,8 +55,6 @@ public class Mission2Tests : Play
         return canvas;
     }
 
-    private static bool shown(string name) { return GameObject.Find(name) != null; }
-
     /// <summary>Next to the last panel, Next, Ok: the choices are saved and the Earth opens.</summary>
     private void confirm()
     {

@@ -50,8 +50,6 @@ public class Mission4Tests : Play
         frames();
     }
 
-    private static bool shown(string name) { return GameObject.Find(name) != null; }
-
     private static Toggle toggle(string panelName, int group, int answer)
     {
         return GameObject.Find(panelName).GetComponentsInChildren<ToggleGroup>()[group].GetComponentsInChildren<Toggle>()[answer];

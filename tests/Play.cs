@@ -125,6 +125,12 @@ public abstract class Play : IDisposable
         o.GetComponent<Button>().onClick.Invoke();
     }
 
+    /// <summary>Whether an active object has the name.</summary>
+    protected static bool shown(string name)
+    {
+        return GameObject.Find(name) != null;
+    }
+
     protected static void frames(int n = 1)
     {
         for (int i = 0; i < n; i++) Host.Frame();

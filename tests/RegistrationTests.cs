@@ -7,8 +7,6 @@ using Xunit;
 // Jobs 4, 5 and 6: Introduction, Registration and Avatar, up to the first Dashboard.
 public class RegistrationTests : Play
 {
-    private static bool shown(string name) { return GameObject.Find(name) != null; }
-
     private static string errorText() { return GameObject.Find("Error").GetComponentInChildren<Text>().text; }
 
     private static string scene() { return SceneManager.GetActiveScene().name; }

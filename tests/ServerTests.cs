@@ -46,8 +46,6 @@ public class ServerTests : Play
 
     private static Text text(string name) { return GameObject.Find(name).GetComponent<Text>(); }
 
-    private static bool shown(string name) { return GameObject.Find(name) != null; }
-
     // Shakes from the second frame: the screens read the accelerometer from their 6th Update on.
     private static void shake()
     {
