@@ -16,12 +16,10 @@ namespace UnityEngine
 
         internal static double now { get { return clock.Elapsed.TotalSeconds; } }
 
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
 
         /// <summary>True once Application.Quit has run: the host's loop ends.</summary>
         public static bool quit { get; internal set; }
-
-        public static int touchCount { get { return Input.touches.Count; } }
 
         public static void setTouches(params Touch[] touches)
         {

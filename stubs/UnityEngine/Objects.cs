@@ -191,7 +191,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -200,10 +200,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
-
         public void SetParent(Transform newParent)
         {
             parentTransform?.children.Remove(this);
@@ -211,8 +207,6 @@ namespace UnityEngine
             newParent?.children.Add(this);
             if (gameObject.activeInHierarchy) gameObject.awakeTree();
         }
-
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
 
     public class Behaviour : Component
@@ -231,11 +225,6 @@ namespace UnityEngine
             World.coroutines.Add(co);
             co.step();
             return co;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in World.coroutines) if (co.owner == this) co.done = true;
         }
 
         public void Invoke(string methodName, float time)
