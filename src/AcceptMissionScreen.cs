@@ -735,7 +735,7 @@ public class AcceptMissionScreen: MonoBehaviour
 
     {
 
-    ServerControl.Instance.captureClick("AccepMissionScreen","ExitXat",System.DateTime.Now);
+    ServerControl.Instance.captureClick("AcceptMissionScreen","ExitXat",System.DateTime.Now);
 
     ServerControl.Instance.updateTirednessMax("-1");
 
