@@ -46,9 +46,7 @@ public class Mission1Tests : Play
         GameObject canvas = make("Mission1", tag: "canvas");
         button("Next", canvas);
         button("Previous", canvas);
-        GameObject message = panel("Message", canvas);
-        button("Ok", message);
-        button("Cancel", message);
+        confirmPanel(canvas);
         panel("Error", canvas);
         make<Image>("Member image", canvas);
         make<Text>("Label member", canvas);

@@ -42,9 +42,7 @@ public class Mission2Tests : Play
         behaviour(a2, "Apaga l'ordinador", "Deixa l'ordinador encès");
         button("Next", canvas);
         button("Previous", canvas);
-        GameObject message = panel("Message", canvas);
-        button("Ok", message);
-        button("Cancel", message);
+        confirmPanel(canvas);
         GameObject green = make("GreenB", canvas);
         make<Text>("QuestionG", green);
         button("End", canvas);

@@ -43,9 +43,7 @@ public class Mission3Tests : Play
         make<Text>("Label room", canvas);
         button("Next", canvas);
         button("Previous", canvas);
-        GameObject message = panel("Message", canvas);
-        button("Ok", message);
-        button("Cancel", message);
+        confirmPanel(canvas);
         panel("Error", canvas);
         earthChat(canvas);
         GameObject shelf = make("Appliances", canvas);

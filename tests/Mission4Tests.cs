@@ -41,9 +41,7 @@ public class Mission4Tests : Play
         }
         button("Next", canvas);
         button("Previous", canvas);
-        GameObject message = panel("Message", canvas);
-        button("Ok", message);
-        button("Cancel", message);
+        confirmPanel(canvas);
         panel("Warning", canvas);
         earthChat(canvas);
         canvas.AddComponent<Mission4Screen>();

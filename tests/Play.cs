@@ -102,6 +102,14 @@ public abstract class Play : IDisposable
         return p;
     }
 
+    /// <summary>The "Message" panel with its "Ok" and "Cancel" buttons, as the missions' confirm dialog is.</summary>
+    protected static void confirmPanel(GameObject parent)
+    {
+        GameObject message = panel("Message", parent);
+        button("Ok", message);
+        button("Cancel", message);
+    }
+
     /// <summary>The Earth chat's objects that every screen looks up.</summary>
     protected static void earthChat(GameObject parent = null)
     {
