@@ -34,6 +34,7 @@ namespace ChatbotServer
         private readonly string prefix, basePath;
         private HttpListener listener;
         private Thread loop;
+        private readonly ManualResetEvent stopping = new ManualResetEvent(false);
         private readonly List<KeyValuePair<string, Dictionary<string, string>>> received = new List<KeyValuePair<string, Dictionary<string, string>>>();
         private readonly Dictionary<string, Agent> agents = new Dictionary<string, Agent>();
         private readonly Dictionary<string, PlayerRow> players = new Dictionary<string, PlayerRow>();
@@ -55,6 +56,7 @@ namespace ChatbotServer
             l.Prefixes.Add(prefix);
             l.Start(); // throws HttpListenerException if the address is taken
             listener = l;
+            stopping.Reset();
             loop = new Thread(Serve) { IsBackground = true, Name = "ChatbotServer" };
             loop.Start();
         }
@@ -62,8 +64,10 @@ namespace ChatbotServer
         public void Stop()
         {
             if (listener == null) return;
-            listener.Close();
+            // The loop ends first: a request handled while the listener closes, or a wait begun then, breaks the listener.
+            stopping.Set();
             loop.Join();
+            listener.Close();
             listener = null;
         }
 
@@ -87,8 +91,13 @@ namespace ChatbotServer
             while (true)
             {
                 HttpListenerContext ctx;
-                try { ctx = listener.GetContext(); }
-                catch (Exception) { return; } // closed by Stop
+                try
+                {
+                    IAsyncResult next = listener.BeginGetContext(null, null);
+                    if (WaitHandle.WaitAny(new[] { stopping, next.AsyncWaitHandle }) == 0) return;
+                    ctx = listener.EndGetContext(next);
+                }
+                catch (Exception) { return; }
                 try { Handle(ctx); }
                 catch (Exception) { try { ctx.Response.Abort(); } catch (Exception) { } }
             }
