@@ -162,10 +162,8 @@ public class BDControl : MonoBehaviour{
         string userID = control.getGame().getPlayer().getId();
         string userMail = control.getGame().getPlayer().getMail();
         string userName = control.getGame().getPlayer().getUsername();
-        int userPoints = (int) control.getGame().getPlayer().getPoints();
-        // The cast drops any fraction before scaling. For example, 12.7 points becomes 12 and is
-        // sent as 120000. The int product only holds up to 214748 whole points before it wraps.
-        userPoints = userPoints * 10000;
+        // Scaling comes before the cast, so 12.7 points is sent as 127000.
+        int userPoints = (int) (control.getGame().getPlayer().getPoints() * 10000);
         string userAvatar = control.getGame().getPlayer().getAvatar();
         // In a .NET custom format, '/' and ':' are replaced by the current culture's date and time
         // separators, so the text sent depends on the device culture.
@@ -239,9 +237,8 @@ public class BDControl : MonoBehaviour{
 
         string userID = control.getGame().getPlayer().getId();
         string userName = control.getGame().getPlayer().getUsername();
-        int userPoints = (int)control.getGame().getPlayer().getPoints();
         // This uses the same scaling as PostInit. Mail and start date are not sent on update.
-        userPoints = userPoints * 10000;
+        int userPoints = (int)(control.getGame().getPlayer().getPoints() * 10000);
         string userAvatar = control.getGame().getPlayer().getAvatar();
         string finishDate = control.getGame().getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss");
 

@@ -394,12 +394,11 @@ public class DashboardScreen : MonoBehaviour
     public void CloseBadge()
     {
         ServerControl.Instance.captureClick("DashboardScreen", "CloseBadge", System.DateTime.Now);
+        panelB.SetActive(false);
         if (game.checkTime())
         {
-            panelB.SetActive(false);
-
-            // 5 is used as the mission number for the final badge, worth 5 points. Nothing happens
-            // when checkTime() is false, and the panel stays open.
+            // 5 is used as the mission number for the final badge, worth 5 points, given only
+            // when checkTime() is true.
             game.setCurrentMission(5);
             game.getPlayer().addPoints(5);
             ServerControl.Instance.recordPoints("Dashboard", System.DateTime.Now, game.getPlayer().getPoints(), game.getPlayer().getPointsToAdd());

@@ -19,10 +19,6 @@ public class GameControl : MonoBehaviour {
 	void Awake () {
 		if (control == null) {
 			DontDestroyOnLoad (gameObject);
-			if (File.Exists(Application.persistentDataPath + "/gameInfo.dat")) {
-				Debug.Log("deleting");
-				File.Delete (Application.persistentDataPath + "/gameInfo.dat");
-			}
 			this.control = this;
 		} else if (control != this) {
 			Destroy (gameObject);

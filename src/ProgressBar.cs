@@ -44,8 +44,9 @@ public class ProgressBar : MonoBehaviour
         {
             pointsToAdd = game.getPlayer().getPointsToAdd();
             // Grows by 0.001 per frame up to pointsToAdd/100. For example, 5 points takes 51
-            // frames (0 to 0.05 inclusive). Rounding stops float drift past the limit.
-            if (timeCount <= pointsToAdd / 100)
+            // frames (0 to 0.05 inclusive). Both sides are rounded to 4 places, so float drift
+            // neither passes nor falls short of the limit.
+            if (timeCount <= System.Math.Round(pointsToAdd / 100.0, 4))
             {
                 playerBar.fillAmount += lapse;
                 wizardBar.fillAmount -= lapse;

@@ -38,8 +38,8 @@ public class TimePanel : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // This runs every frame, even while the panel is hidden.
-        if (game.getMission(currentTime).isOnTime())
+        // This runs every frame, even while the panel is hidden. With no mission chosen yet it does nothing.
+        if (currentTime != 0 && game.getMission(currentTime).isOnTime())
         {
             startDate = System.DateTime.Now;
             diff = endDate.Subtract(startDate);

@@ -185,24 +185,24 @@ public class DashboardScreensTests : Play
     [Fact]
     public void scoreBarsGrowFromTheOldPointsToTheNewTotalAndThePlayerIsUpdated()
     {
-        game.getPlayer().setPoints(30);
-        game.getPlayer().addPoints(5);
+        game.getPlayer().setPoints(5.6f);
+        game.getPlayer().addPoints(6);
         make<Image>("Wizard bar");
         Image bar = make<Image>("Player bar");
         Text mine = make<Text>("ScoreP");
         Text wizard = make<Text>("ScoreW");
         make<ProgressBar>("Score");
-        Assert.Equal(0.3f, bar.fillAmount, 4);
-        Assert.Equal("300000", mine.text);
-        Assert.Equal("700000", wizard.text);
-        Assert.Equal(35f, game.getPlayer().getPoints());
-        frames(60);
-        Assert.Equal("350000", mine.text);
-        Assert.Equal("650000", wizard.text);
-        Assert.Equal(0.35f, bar.fillAmount, 2);
+        Assert.Equal(0.056f, bar.fillAmount, 4);
+        Assert.Equal("56000", mine.text);
+        Assert.Equal("944000", wizard.text);
+        Assert.Equal(11.6f, game.getPlayer().getPoints());
+        frames(70);
+        Assert.Equal("116000", mine.text);
+        Assert.Equal("884000", wizard.text);
+        Assert.Equal(0.116f, bar.fillAmount, 2);
         waitPosted("db_update_player");
         Assert.Equal("anna", posted("db_update_player")[0]["id_player"]);
-        Assert.Equal("350000", posted("db_update_player")[0]["player_score"]);
+        Assert.Equal("116000", posted("db_update_player")[0]["player_score"]);
         waitPosted("ca_points_rec");
         Assert.Equal("ProgressBar", posted("ca_points_rec")[0]["screen_id"]);
     }

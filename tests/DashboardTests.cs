@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -178,6 +180,18 @@ public class DashboardTests : Play
         Assert.Equal(5f, game.getPlayer().getPointsToAdd());
         waitPosted("ca_points_rec");
         Assert.Equal("Dashboard", posted("ca_points_rec")[0]["screen_id"]);
+
+        // Finished more than 48 hours after it began: the panel closes, with no points and no Score.
+        typeof(Game).GetField("startDate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, DateTime.Now.AddDays(-3));
+        game.setFinished(false);
+        game.getPlayer().addPoints(0);
+        dashboard();
+        for (int i = 0; i < 3; i++) click("EarthBig");
+        click("CloseBadge");
+        Assert.False(shown("Info badge"));
+        frames();
+        Assert.True(shown("Dashboard"));
+        Assert.Equal(0f, game.getPlayer().getPointsToAdd());
     }
 
     [Fact]
@@ -215,6 +229,11 @@ public class DashboardTests : Play
         game.getMission(3).setUnlocked(true);
         dashboard();
         Assert.False(shown("Info panel"));
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try { frames(3); } finally { Console.SetOut(console); }
+        Assert.DoesNotContain("Exception", log.ToString());
         click("Time2");
         Assert.StartsWith("Missió Detectiu\n------------------\n1 dies\n23 hores\n59 minuts\n", info());
         frames(3);

@@ -74,10 +74,19 @@ public class StartTests : Play
         click("Login button");
         sceneLoads("Introduction");
 
-        registeredGame(control);
+        registeredGame(control).getMission(2).setUnlocked(true);
         mainScene();
         click("Login button");
         sceneLoads("Dashboard");
+
+        // A second start keeps the saved game, and Login opens it.
+        control.Save();
+        Host.Reset();
+        control = startGame();
+        mainScene();
+        click("Login button");
+        sceneLoads("Dashboard");
+        Assert.True(control.getGame().getMission(2).isUnlocked());
     }
 
     [Fact]
