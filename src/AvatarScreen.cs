@@ -77,7 +77,7 @@ public class AvatarScreen : MonoBehaviour{
 
                 if (Input.GetTouch(i).phase == TouchPhase.Began) {
 
-                    ServerControl.Instance.captureTouch("AvatarScreen",""+Input.GetTouch(i).position[0],""+Input.GetTouch(i).position[1],System.DateTime.Now);                   
+                    ServerControl.Instance.captureTouch("AvatarScreen",Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture),Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture),System.DateTime.Now);                   
 
                 }
 

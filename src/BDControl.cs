@@ -162,13 +162,12 @@ public class BDControl : MonoBehaviour{
         string userID = control.getGame().getPlayer().getId();
         string userMail = control.getGame().getPlayer().getMail();
         string userName = control.getGame().getPlayer().getUsername();
-        // Scaling comes before the cast, so 12.7 points is sent as 127000.
-        int userPoints = (int) (control.getGame().getPlayer().getPoints() * 10000);
+        // Scaling and rounding come before the cast, so 12.7 points is sent as 127000.
+        int userPoints = (int) System.Math.Round(control.getGame().getPlayer().getPoints() * 10000);
         string userAvatar = control.getGame().getPlayer().getAvatar();
-        // In a .NET custom format, '/' and ':' are replaced by the current culture's date and time
-        // separators, so the text sent depends on the device culture.
-        string startDate = control.getGame().getStartDate().ToString("dd/MM/yyyy HH:mm:ss");
-        string finishDate = control.getGame().getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss");
+        // The invariant culture keeps '/' and ':' whatever the device locale is.
+        string startDate = control.getGame().getStartDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        string finishDate = control.getGame().getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
         WWWForm newPlayerForm = new WWWForm();
         newPlayerForm.AddField("user_id", userID);
@@ -238,9 +237,9 @@ public class BDControl : MonoBehaviour{
         string userID = control.getGame().getPlayer().getId();
         string userName = control.getGame().getPlayer().getUsername();
         // This uses the same scaling as PostInit. Mail and start date are not sent on update.
-        int userPoints = (int)(control.getGame().getPlayer().getPoints() * 10000);
+        int userPoints = (int)System.Math.Round(control.getGame().getPlayer().getPoints() * 10000);
         string userAvatar = control.getGame().getPlayer().getAvatar();
-        string finishDate = control.getGame().getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss");
+        string finishDate = control.getGame().getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
         WWWForm updatePlayerForm = new WWWForm();
         updatePlayerForm.AddField("id_player", userID);
@@ -656,8 +655,8 @@ public class BDControl : MonoBehaviour{
 		string onTime = control.getGame().getMission(id).isOnTime().ToString();
 		string completed = control.getGame().getMission(id).isCompleted().ToString();
 		string badge = control.getGame().getMission(id).hasBadge().ToString();
-		string startDate = control.getGame().getMission(id).getStartDate().ToString("dd/MM/yyyy HH:mm:ss");
-		string finishDate = control.getGame().getMission(id).getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss");
+		string startDate = control.getGame().getMission(id).getStartDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+		string finishDate = control.getGame().getMission(id).getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		string missionID = userID + id;
 
 		//post form that will be received in the form 
@@ -708,8 +707,8 @@ public class BDControl : MonoBehaviour{
 		string onTime = control.getGame().getMission(id).isOnTime().ToString();
 		string completed = control.getGame().getMission(id).isCompleted().ToString();
 		string badge = control.getGame().getMission(id).hasBadge().ToString();
-		string startDate = control.getGame().getMission(id).getStartDate().ToString("dd/MM/yyyy HH:mm:ss");
-		string finishDate = control.getGame().getMission(id).getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss");
+		string startDate = control.getGame().getMission(id).getStartDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+		string finishDate = control.getGame().getMission(id).getFinishedDate().ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		string missionID = userID + id;
 
 		//post form that will be received in the form 

@@ -196,7 +196,7 @@ public class DashboardScreen : MonoBehaviour
             if (Input.GetTouch(i).phase == TouchPhase.Began)
             {
                 // Touch position is logged as separate x and y strings.
-                ServerControl.Instance.captureTouch("DashboardScreen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), DateTime.Now);
+                ServerControl.Instance.captureTouch("DashboardScreen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), DateTime.Now);
             }
         }
 
@@ -722,7 +722,7 @@ public class DashboardScreen : MonoBehaviour
     private void next()
     {
         ServerControl.Instance.captureClick("DashboardScreen", "EarthBig", System.DateTime.Now);
-        // When finishSeq is 0 or 4 a tap is only logged. Each farewell step moves it forward by
+        // When finishSeq is 0 or 5 a tap is only logged. Each farewell step moves it forward by
         // one, and the last step closes the Earth and may open the badge panel.
         switch (finishSeq)
         {
@@ -736,6 +736,9 @@ public class DashboardScreen : MonoBehaviour
                 break;
             case 3:
                 earthText.text = "Moltes gràcies i fins una altra!";
+                finishSeq++;
+                break;
+            case 4:
                 finishSeq++;
                 closeBigEarth(1);
                 CloseFinish();

@@ -9,7 +9,7 @@ using AssemblyCSharp;
 public class GameControl : MonoBehaviour {
 
 	//Per a que el singleton es mantingui
-	private GameControl control;
+	private static GameControl control;
 	//Guardarem el game aquí
 	private Game game;
 	//Adherim el qeue per a gestionar les crides a funcions!
@@ -19,7 +19,7 @@ public class GameControl : MonoBehaviour {
 	void Awake () {
 		if (control == null) {
 			DontDestroyOnLoad (gameObject);
-			this.control = this;
+			control = this;
 		} else if (control != this) {
 			Destroy (gameObject);
 		}

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class HappySound : MonoBehaviour {
 
-	private HappySound happy;
+	private static HappySound happy;
 	public AudioClip HappyClip;
 	public AudioSource HappySource;
 

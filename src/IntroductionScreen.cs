@@ -107,7 +107,7 @@ public class IntroductionScreen : MonoBehaviour {
             {
                 // Only the Began phase is logged, so a held finger is recorded once. position[0]
                 // and position[1] are the x and y screen coordinates.
-                ServerControl.Instance.captureTouch("IntroductionScreen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), System.DateTime.Now);
+                ServerControl.Instance.captureTouch("IntroductionScreen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
             }
         }
 

@@ -30,7 +30,7 @@ public class MainScreen : MonoBehaviour {
         {
             if (Input.GetTouch(i).phase == TouchPhase.Began)
             {
-                ServerControl.Instance.captureTouch("MainScreen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), System.DateTime.Now);
+                ServerControl.Instance.captureTouch("MainScreen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
             }
         }
     }

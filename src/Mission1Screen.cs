@@ -114,7 +114,7 @@ public class Mission1Screen : MonoBehaviour {
         {
             if (Input.GetTouch(i).phase == TouchPhase.Began)
             {
-                ServerControl.Instance.captureTouch("Mission1Screen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), System.DateTime.Now);
+                ServerControl.Instance.captureTouch("Mission1Screen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
             }
         }
 

@@ -43,9 +43,9 @@ public class Mission3 : Mission {
 	/// </summary>
 	public void setDayCompleted(bool c) {
 		if (dayType == 1) {
-			day1Completed = true;
+			day1Completed = c;
 		} else {
-			day2Completed = true;
+			day2Completed = c;
 		}
 	}
 

@@ -110,7 +110,7 @@ public class Mission3P2Screen : MonoBehaviour
         {
             if (Input.GetTouch(i).phase == TouchPhase.Began)
             {
-                ServerControl.Instance.captureTouch("Mission3P2Screen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), DateTime.Now);
+                ServerControl.Instance.captureTouch("Mission3P2Screen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), DateTime.Now);
             }
         }
 

@@ -181,7 +181,7 @@ public class Mission4Screen : MonoBehaviour {
             {
                 if (Input.GetTouch(i).phase == TouchPhase.Began)
                 {
-                    ServerControl.Instance.captureTouch("Mission4Screen", Input.GetTouch(i).position.x.ToString(), Input.GetTouch(i).position.y.ToString(), System.DateTime.Now);
+                    ServerControl.Instance.captureTouch("Mission4Screen", Input.GetTouch(i).position.x.ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position.y.ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
                 }
             }
         }

@@ -100,7 +100,7 @@ public class RankingScreen : MonoBehaviour {
             {
                 if (Input.GetTouch(i).phase == TouchPhase.Began)
                 {
-                    ServerControl.Instance.captureTouch("RankingScreen", Input.GetTouch(i).position.x.ToString(), Input.GetTouch(i).position.y.ToString(), System.DateTime.Now);
+                    ServerControl.Instance.captureTouch("RankingScreen", Input.GetTouch(i).position.x.ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position.y.ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
                 }
             }
         }

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class SadSound : MonoBehaviour {
 
-	private SadSound sad;
+	private static SadSound sad;
 	public AudioClip SadClip;
 	public AudioSource SadSource;
 

@@ -21,7 +21,7 @@ public class Scroll : MonoBehaviour
     public void getScrollEntries()
     {
         int j = 1;
-        int scores = 0;
+        int scores = -1;
         GameObject entries = GameObject.Find("Positions");
         if (entries != null)
         {

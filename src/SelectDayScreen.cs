@@ -142,7 +142,7 @@ public class SelectDayScreen : MonoBehaviour {
         {
             if (Input.GetTouch(i).phase == TouchPhase.Began)
             {
-                ServerControl.Instance.captureTouch("SelectDayScreen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), DateTime.Now);
+                ServerControl.Instance.captureTouch("SelectDayScreen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), DateTime.Now);
             }
         }
 

@@ -221,7 +221,7 @@ public class SelectPersonScreen : MonoBehaviour
 		 for (int i = 0; i < Input.touchCount; ++i) {
 			if (Input.GetTouch(i).phase == TouchPhase.Began) {
 				// Only the Began phase is logged, so each touch is recorded once.
-				ServerControl.Instance.captureTouch("SelectPersonScreen", Input.GetTouch(i).position[0].ToString(), Input.GetTouch(i).position[1].ToString(), System.DateTime.Now);
+				ServerControl.Instance.captureTouch("SelectPersonScreen", Input.GetTouch(i).position[0].ToString(System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch(i).position[1].ToString(System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
 			}
 		}
 		

@@ -730,10 +730,9 @@ public class ServerControl : MonoBehaviour
 
         }
 
-        // In a custom format, '/' and ':' are replaced by the current culture's date and time
-        // separators. A culture whose date separator is '-' therefore sends dashes. HH is the
-        // 24-hour clock.
-        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss"));
+        // The invariant culture keeps '/' and ':' whatever the device locale is. HH is the 24-hour
+        // clock.
+        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
         UnityWebRequest www = UnityWebRequest.Post(updateEarthTextURL, form);
         www.Send();
@@ -826,9 +825,9 @@ public class ServerControl : MonoBehaviour
                             break;
 
                     }
-
-                    control.getGame().getEarth().setMood(mood);
                 }
+
+                control.getGame().getEarth().setMood(mood);
             }
             else
             {
@@ -1005,7 +1004,7 @@ public class ServerControl : MonoBehaviour
         //2 == shake
         form.AddField("type", 1);
         form.AddField("button_id", buttonID);
-        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss"));
+        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
         // Clicks, touches and shakes all post to the same endpoint and are told apart by the
         // "type" field.
@@ -1056,7 +1055,7 @@ public class ServerControl : MonoBehaviour
         form.AddField("type", 0);
         form.AddField("x_pos", x);
         form.AddField("y_pos", y);
-        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss"));
+        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
         UnityWebRequest www = UnityWebRequest.Post(captureDevInterURL, form);
         www.Send();
@@ -1103,7 +1102,7 @@ public class ServerControl : MonoBehaviour
         //1 == click
         //2 == shake
         form.AddField("type", 2);
-        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss"));
+        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
         UnityWebRequest www = UnityWebRequest.Post(captureDevInterURL, form);
         www.Send();
@@ -1145,11 +1144,10 @@ public class ServerControl : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("user_id", playerId);
         form.AddField("screen_id", screenID);
-        // ToString() follows the device's current culture, so under a comma-decimal culture 1.5 is
-        // sent as "1,5".
-        form.AddField("points", points.ToString());
-        form.AddField("points_to_add", pToAdd.ToString());
-        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss"));
+        // The invariant culture keeps '.' as the decimal separator, so 1.5 is sent as "1.5".
+        form.AddField("points", points.ToString(CultureInfo.InvariantCulture));
+        form.AddField("points_to_add", pToAdd.ToString(CultureInfo.InvariantCulture));
+        form.AddField("time", timestamp.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
         UnityWebRequest www = UnityWebRequest.Post(pointsRecURL, form);
         www.Send();

@@ -54,8 +54,9 @@ public class SlotMission1 : MonoBehaviour
 
     void OnTriggerExit2D(Collider2D coll)
     {
-        // Any exit clears inSlot, even a non-matching collider's, but colli is kept.
-        inSlot = false;
+        // Only the slotted item's exit clears inSlot. colli is kept.
+        if (coll == colli)
+            inSlot = false;
     }
 
     void changeImage()

@@ -55,7 +55,8 @@ public class SlotMission3 : MonoBehaviour
 
     void OnTriggerExit2D(Collider2D coll)
     {
-        inSlot = false;
+        if (coll == colli)
+            inSlot = false;
     }
 
     /// <summary>

@@ -18,8 +18,7 @@ public class UsagePanel : MonoBehaviour
         gameObject.GetComponent<Button>().onClick.AddListener(() => { Clicked(); });
         // The room comes from the parent ImageControl, and idxApp is set per button.
         idxRoom = gameObject.GetComponentInParent<ImageControl>().getIdRoom();
-        // An out-of-range room leaves the button as it is. An appliance index beyond the room's
-        // list hides the button.
+        // An out-of-range room, or an appliance index beyond the room's list, hides the button.
         if (game.getRooms().Count >= idxRoom + 1)
         {
             int ra = game.getRoomAt(idxRoom).getAppliances().Count;
@@ -42,6 +41,10 @@ public class UsagePanel : MonoBehaviour
             {
                 gameObject.SetActive(false);
             }
+        }
+        else
+        {
+            gameObject.SetActive(false);
         }
     }
 

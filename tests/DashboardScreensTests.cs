@@ -185,6 +185,7 @@ public class DashboardScreensTests : Play
     [Fact]
     public void scoreBarsGrowFromTheOldPointsToTheNewTotalAndThePlayerIsUpdated()
     {
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
         game.getPlayer().setPoints(5.6f);
         game.getPlayer().addPoints(6);
         make<Image>("Wizard bar");
@@ -203,8 +204,10 @@ public class DashboardScreensTests : Play
         waitPosted("db_update_player");
         Assert.Equal("anna", posted("db_update_player")[0]["id_player"]);
         Assert.Equal("116000", posted("db_update_player")[0]["player_score"]);
+        Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d$", posted("db_update_player")[0]["end_date"]);
         waitPosted("ca_points_rec");
         Assert.Equal("ProgressBar", posted("ca_points_rec")[0]["screen_id"]);
+        Assert.Equal("11.6", posted("ca_points_rec")[0]["points"]);
     }
 
     private static void badges()

@@ -54,7 +54,7 @@ public class DashboardTests : Play
 
     private static string info() { return GameObject.Find("Info panel").GetComponentInChildren<Text>().text; }
 
-    private void leave() { UnityEngine.Object.Destroy(GameObject.Find("Dashboard")); }
+    private void leave() { UnityEngine.Object.DestroyImmediate(GameObject.Find("Dashboard")); }
 
     private void complete(int m, bool badge)
     {
@@ -160,6 +160,8 @@ public class DashboardTests : Play
         click("EarthBig");
         Assert.StartsWith("Pots entrar a fer un cop d'ull al rànking", text("EarthText"));
         click("EarthBig");
+        Assert.Equal("Moltes gràcies i fins una altra!", text("EarthText"));
+        click("EarthBig");
         Assert.False(shown("EarthBig"));
         Assert.True(shown("EarthSmall"));
         Assert.False(shown("Info badge"));
@@ -172,7 +174,7 @@ public class DashboardTests : Play
         game.setFinished(false);
         game.getMission(4).setBadge(true);
         dashboard();
-        for (int i = 0; i < 3; i++) click("EarthBig");
+        for (int i = 0; i < 4; i++) click("EarthBig");
         Assert.True(shown("Info badge"));
         click("CloseBadge");
         sceneLoads("Score");
@@ -186,7 +188,7 @@ public class DashboardTests : Play
         game.setFinished(false);
         game.getPlayer().addPoints(0);
         dashboard();
-        for (int i = 0; i < 3; i++) click("EarthBig");
+        for (int i = 0; i < 4; i++) click("EarthBig");
         click("CloseBadge");
         Assert.False(shown("Info badge"));
         frames();

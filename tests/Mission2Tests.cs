@@ -123,7 +123,7 @@ public class Mission2Tests : Play
             Assert.Equal(child, shown("Children actions"));
             Assert.Equal(!child, shown("Adult actions"));
             Assert.False(shown("Children actions 2") || shown("Adult actions 2") || shown("Message") || shown("GreenB"));
-            Object.Destroy(canvas);
+            Object.DestroyImmediate(canvas);
         }
         foreach (string first in new[] { "Children actions", "Adult actions" })
         {
@@ -164,7 +164,7 @@ public class Mission2Tests : Play
 
         game.getFamilyMember(1).addAction(new Action("Apaga el llum", true));
         game.getMission(2).setCurrentSelection(1);
-        Object.Destroy(GameObject.Find("Mission2Screen"));
+        Object.DestroyImmediate(GameObject.Find("Mission2Screen"));
         scene();
         click("Renta amb aigua freda");
         Assert.False(GameObject.Find("Renta amb aigua freda").GetComponent<Button>().enabled);
@@ -179,7 +179,7 @@ public class Mission2Tests : Play
         confirm();
         Assert.Equal("Sí", game.getFamilyMember(0).getRealGreen());
         Assert.Contains("força responsable", posted("ca_inter")[0]["end_sentence"]);
-        Object.Destroy(canvas);
+        Object.DestroyImmediate(canvas);
 
         game.getMission(2).setCurrentSelection(1);
         scene();

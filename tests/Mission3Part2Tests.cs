@@ -56,6 +56,10 @@ public class Mission3Part2Tests : Play
             app.idxApp = i;
             app.usageP = usage;
         }
+        // A sixth room's button, with no sixth room in the game.
+        GameObject extra = make("Extra", pack);
+        extra.AddComponent<ImageControl>().idRoom = 5;
+        make<UsagePanel>("Extra appliance", extra).gameObject.AddComponent<Button>();
         pack.SetActive(true);
         make("RoomPack2", canvas);
         make("RoomPack3", canvas);
@@ -79,6 +83,7 @@ public class Mission3Part2Tests : Play
         Assert.Equal(1, mission.getDayType());
 
         part2Scene();
+        Assert.False(shown("Extra appliance"));
         click("Televisió");
         Assert.Equal("Televisió", GameObject.FindGameObjectWithTag("deviceName").GetComponent<Text>().text);
         GameObject.Find("Time2").GetComponent<Toggle>().isOn = true;

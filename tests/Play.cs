@@ -18,6 +18,7 @@ public abstract class Play : IDisposable
     protected readonly string url;
     protected readonly ChatbotServer.Server server;
     protected readonly string dataPath;
+    private readonly System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
 
     protected Play()
     {
@@ -37,6 +38,7 @@ public abstract class Play : IDisposable
     public virtual void Dispose()
     {
         Host.Reset();
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         server.Dispose();
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }

@@ -60,7 +60,7 @@ public class RegistrationTests : Play
     [Fact]
     public void introductionStepsBackFromTheShakePromptToMainScene()
     {
-        startGame();
+        GameControl control = startGame();
         introduction();
         for (int i = 0; i < 11; i++) click("Bubble1");
         Assert.True(shown("Bubble11E") && !shown("Next"));
@@ -79,6 +79,13 @@ public class RegistrationTests : Play
         Assert.Equal("", scene());
         click("Previous");
         sceneLoads("MainScene");
+
+        // MainScene's objects come again: the kept ones stay the only ones.
+        startGame();
+        frames();
+        Assert.Same(control, Assert.Single(GameObject.FindGameObjectsWithTag("game")).GetComponent<GameControl>());
+        Assert.Single(GameObject.FindGameObjectsWithTag("happyAudio"));
+        Assert.Single(GameObject.FindGameObjectsWithTag("sadAudio"));
     }
 
     private void registration(string mail, bool girl, params string[] names)

@@ -177,6 +177,8 @@ public class ServerTests : Play
     [Fact]
     public void clicksTouchesAndShakesOfARegisteredPlayerAreLoggedAndNoneWithoutAnId()
     {
+        // A device whose locale writes 10,5 and 03.04.05.
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
         GameControl control = startGame();
         for (int pass = 0; pass < 2; pass++)
         {
@@ -184,7 +186,7 @@ public class ServerTests : Play
             badgesScene();
             shake();
             Assert.True(shown("EarthBig"));
-            Host.setTouches(new Touch(TouchPhase.Began, new Vector2(10, 20)), new Touch(TouchPhase.Moved, new Vector2(1, 1)));
+            Host.setTouches(new Touch(TouchPhase.Began, new Vector2(10.5f, 20)), new Touch(TouchPhase.Moved, new Vector2(1, 1)));
             frames(1);
             Host.setTouches();
             click("Previous");
@@ -196,7 +198,8 @@ public class ServerTests : Play
         Assert.Equal(new[] { "2", "0", "1" }, log.Select(f => f["type"]));
         Assert.All(log, f => Assert.Equal("anna", f["user_id"]));
         Assert.All(log, f => Assert.Equal("BadgesScreen", f["screen_id"]));
-        Assert.Equal("10", log[1]["x_pos"]);
+        Assert.Equal("10.5", log[1]["x_pos"]);
+        Assert.All(log, f => Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d$", f["time"]));
         Assert.Equal("Previous", log[2]["button_id"]);
     }
 

@@ -45,6 +45,7 @@ namespace UnityEngine
             lastFrame = t;
             frameCount++;
             UnityWebRequest.poll();
+            World.destroyDoomed();
 
             foreach (MonoBehaviour b in World.behaviours())
                 if (!b.started && b.enabled && b.awoken && !b.isDestroyed)
@@ -66,7 +67,9 @@ namespace UnityEngine
                 if (p.owner != null) World.message(p.owner, p.method, null);
             }
 
+            World.destroyDoomed();
             SceneManager.endOfFrame();
+            World.destroyDoomed();
         }
 
         /// <summary>Runs frames until the condition holds or the seconds have passed; tells whether it held.</summary>
@@ -91,8 +94,9 @@ namespace UnityEngine
         /// <summary>Empties the world: every object, coroutine, invoke, input and device setting.</summary>
         public static void Reset()
         {
-            foreach (GameObject o in World.objects.ToArray()) Object.Destroy(o);
+            foreach (GameObject o in World.objects.ToArray()) Object.DestroyImmediate(o);
             World.objects.Clear();
+            World.doomed.Clear();
             World.coroutines.Clear();
             World.invokes.Clear();
             UnityWebRequest.reset();

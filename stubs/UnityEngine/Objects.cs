@@ -17,7 +17,14 @@ namespace UnityEngine
 
         internal virtual bool isDestroyed { get { return destroyed; } }
 
+        // As in the engine, the object goes after the frame's updates, or before the next frame
+        // when destroyed between frames.
         public static void Destroy(Object obj)
+        {
+            if (!ReferenceEquals(obj, null)) World.doomed.Add(obj);
+        }
+
+        public static void DestroyImmediate(Object obj)
         {
             if (obj is GameObject go) go.destroyTree();
             else if (obj is Component c) c.destroyed = true;
@@ -297,6 +304,13 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Pending> invokes = new List<Pending>();
+        internal static readonly List<Object> doomed = new List<Object>();
+
+        internal static void destroyDoomed()
+        {
+            foreach (Object o in doomed.ToArray()) Object.DestroyImmediate(o);
+            doomed.Clear();
+        }
 
         internal static List<GameObject> live()
         {

@@ -28,7 +28,7 @@ namespace UnityEngine.SceneManagement
             active = new Scene { name = pending };
             pending = null;
             foreach (GameObject o in World.objects.ToArray())
-                if (!o.kept && o.transform.parent == null) Object.Destroy(o);
+                if (!o.kept && o.transform.parent == null) Object.DestroyImmediate(o);
             World.objects.RemoveAll(o => o.destroyed);
             Debug.Log("Scene loaded: " + active.name);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
