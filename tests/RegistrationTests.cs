@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 4, 5 and 6: Introduction, Registration and Avatar, up to the first Dashboard.
+// Introduction, Registration and Avatar, up to the first Dashboard.
 public class RegistrationTests : Play
 {
     private static string errorText() { return GameObject.Find("Error").GetComponentInChildren<Text>().text; }

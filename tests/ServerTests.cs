@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 8, 18, 19 and 20: the Earth chat, the ranking, the interaction log and records sent again,
+// The Earth chat, the ranking, the interaction log and records sent again,
 // all against the server stand-in.
 public class ServerTests : Play
 {
