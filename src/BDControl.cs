@@ -380,11 +380,11 @@ public class BDControl : MonoBehaviour{
 
 		string userID = control.getGame().getPlayer().getId();
 		// The member index is appended to the player id and sent under the key "id_member".
-		string id_combination = userID + id_member;
+		string memberID = userID + id_member;
 
 		//post form that will be received in the form 
 		WWWForm postCombinationForm = new WWWForm();
-		postCombinationForm.AddField("id_member", id_combination);
+		postCombinationForm.AddField("id_member", memberID);
 		postCombinationForm.AddField("appliance", appliance);
 		postCombinationForm.AddField("emotion", emotion);
 
@@ -420,11 +420,11 @@ public class BDControl : MonoBehaviour{
 	IEnumerator PostAction(string sentence, bool correct, int id_member){
 
 		string userID = control.getGame().getPlayer().getId();
-		string actionID = userID + id_member;
+		string memberID = userID + id_member;
 
 		//post form that will be received in the form 
 		WWWForm postActionForm = new WWWForm();
-		postActionForm.AddField("id_member", actionID);
+		postActionForm.AddField("id_member", memberID);
 		postActionForm.AddField("sentence", sentence);
 		// Booleans go out as "True" or "False", the output of bool.ToString.
 		postActionForm.AddField("correct", correct.ToString());

@@ -38,7 +38,7 @@ public class DashboardScreen : MonoBehaviour
     private Animator earthAnimS;
     private int checkTime = 0;
     private bool needCheck = true;
-    private bool blue = false;
+    private bool red = false;
     private string userTserver;
     private bool vibrate = true;
 
@@ -235,7 +235,7 @@ public class DashboardScreen : MonoBehaviour
                 {
                     // The need went away while the outline was still red, so one call puts it back
                     // to normal.
-                    if (blue)
+                    if (red)
                     {
                         changeOutline();
                     }
@@ -755,11 +755,11 @@ public class DashboardScreen : MonoBehaviour
     //change colour of the outline a few times
     private void changeOutline()
     {
-        if (blue)
+        if (red)
         {
             smallEarth.GetComponent<Outline>().effectColor = new Color32(0, 0, 0, 128);
             smallEarth.GetComponent<Outline>().effectDistance = new Vector2(3, 3);
-            blue = false;
+            red = false;
         }
         else
         {
@@ -775,7 +775,7 @@ public class DashboardScreen : MonoBehaviour
             {
                 vibrate = true;
             }
-            blue = true;
+            red = true;
         }
         // Keeps blinking for as long as the need is set, and stops by itself once it is cleared.
         if (game.getEarth().getNeed())
