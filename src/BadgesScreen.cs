@@ -68,9 +68,7 @@ public class BadgesScreen : MonoBehaviour
 
     {
 
-        GameControl control = GameObject.FindGameObjectWithTag("game").GetComponent<GameControl>();
-
-        game = control.getGame();
+        game = GameObject.FindGameObjectWithTag("game").GetComponent<GameControl>().getGame();
 
         GameObject badge1 = GameObject.Find("Badge1");
         GameObject badge2 = GameObject.Find("Badge2");

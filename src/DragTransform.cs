@@ -44,7 +44,7 @@ public class DragTransform : MonoBehaviour
     public void begin()
     {
         dragging = true;
-        startPos = (Vector2)gameObject.transform.position;
+        startPos = gameObject.transform.position;
         startParent = gameObject.transform.parent;
         // Raycasts are off on the parent CanvasGroup during the drag, so the pointer reaches the
         // slots under the item.
@@ -64,7 +64,7 @@ public class DragTransform : MonoBehaviour
         dragging = false;
         gameObject.transform.SetParent(startParent);
         gameObject.GetComponentInParent<CanvasGroup>().blocksRaycasts = true;
-        gameObject.transform.position = (Vector3)startPos;
+        gameObject.transform.position = startPos;
         // SlotMission3 untags an item dropped on the trash. Such an item turns back into an empty
         // slot and can no longer be dragged.
         if (gameObject.tag == "Untagged")

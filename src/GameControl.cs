@@ -48,9 +48,7 @@ public class GameControl : MonoBehaviour {
 	public void Save() {
 		FileStream file = File.Create (Application.persistentDataPath + "/gameInfo.dat");
 		BinaryFormatter bf = new BinaryFormatter ();
-		Game g = new Game ();
-		g = game;
-		bf.Serialize (file, g);
+		bf.Serialize (file, game);
 		file.Close ();
 	}
 

@@ -217,7 +217,7 @@ public class Mission3P2Screen : MonoBehaviour
         usageG.gameObject.SetActive(true);
         usagePanel.GetComponentInChildren<Text>().text = "Quant temps està en ús (o en marxa) aquest aparell?";
         usagePanel.SetActive(false);
-        GameObject.FindGameObjectWithTag("appliance").gameObject.tag = "Untagged";
+        GameObject.FindGameObjectWithTag("appliance").tag = "Untagged";
 
         BDControl.Instance.startUpdateAppliance(ap);
     }
@@ -406,9 +406,7 @@ public class Mission3P2Screen : MonoBehaviour
                 aux = "1";
             }
             x.Add(aux);
-            string roomName = "";
-            roomName = GameObject.FindGameObjectWithTag("appliance").GetComponent<UsagePanel>().getRoomName();
-            x.Add(roomName);
+            x.Add(GameObject.FindGameObjectWithTag("appliance").GetComponent<UsagePanel>().getRoomName());
             ServerControl.Instance.updateEarthText(userTserver, "Mission3P2Screen", 4, earthText, earthAnim, x, DateTime.Now);
         }
         // Each message raises motivation by 5.

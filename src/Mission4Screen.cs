@@ -466,8 +466,7 @@ public class Mission4Screen : MonoBehaviour {
         needCheckS = false;
         blueP.SetActive(true);
         bigEarth.SetActive(true);
-        int earthImage = game.getEarth().getMood();
-        switch (earthImage)
+        switch (game.getEarth().getMood())
         {
             case 0:
                 earthAnim.SetTrigger("SmallH");

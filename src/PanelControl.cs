@@ -20,7 +20,7 @@ public class PanelControl : MonoBehaviour
     {
         selected = ck;
         selected.GetComponent<Outline>().enabled = true;
-        canvas.setImage(selected.GetComponent<Image>(), selected.name.ToString());
+        canvas.setImage(selected.GetComponent<Image>(), selected.name);
     }
 
     public Button getSelected()

@@ -169,8 +169,7 @@ public class RankingScreen : MonoBehaviour {
         needCheckS = false;
         blueP.SetActive(true);
         bigEarth.SetActive(true);
-        int earthImage = game.getEarth().getMood();
-        switch (earthImage)
+        switch (game.getEarth().getMood())
         {
             case 0:
                 earthAnim.SetTrigger("SmallH");

@@ -500,11 +500,10 @@ public class ServerControl : MonoBehaviour
     public bool needParser(string text)
     {
         //Text between brackets = text
-        bool need = System.Boolean.Parse(text.Substring(8, text.Length - 9));
-        // need comes from the reply minus its first 8 characters and its last one. For example, a
+        // The value comes from the reply minus its first 8 characters and its last one. For example, a
         // 13-character reply leaves 4 characters such as "true". Boolean.Parse accepts "true" or
         // "false" in any letter case and throws on anything else.
-        return need;
+        return System.Boolean.Parse(text.Substring(8, text.Length - 9));
     }
 
     //COROUTINE FOR CANCELLING TASK
