@@ -112,7 +112,7 @@ public class AcceptMissionScreen: MonoBehaviour
 
         GameObject.Find("Cancel").GetComponent<Button>().onClick.AddListener(()=>{cancel();});
 
-        GameObject.Find("Earth").GetComponent<Button>().onClick.AddListener(()=>{next(miss, 0);}); // el 0 es za poder distinguir desde la funciÃ³ next de quin lloc s'ha enviat l'acciÃ³
+        GameObject.Find("Earth").GetComponent<Button>().onClick.AddListener(()=>{next(miss, 0);}); // el 0 es za poder distinguir desde la funció next de quin lloc s'ha enviat l'acció
 
 	    earthAnimS = GameObject.Find("Earth").GetComponent<Animator>();
 

@@ -5,7 +5,7 @@ using System.Globalization;
 [System.Serializable]
 public class Earth {
 
-	private int mood; // 0 = trist, 1 = neutral, 2 = esperançada
+	private int mood; // 0 = contenta, 1 = neutral, 2 = trista
 	private int emotion;
 	private bool need; // Informat sobre és necessari i no, actualment
 	private bool endNeed;	// Si era necessari o no

@@ -15,7 +15,7 @@ public class Mission1Screen : MonoBehaviour {
     Animator earthAnim;
     string userTserver;
     /// <summary>
-    /// Starts at 0, so no shake is tested during the first 41 frames after the scene opens.
+    /// Starts at 0, so no shake is tested during the first 40 frames after the scene opens.
     /// </summary>
     private int checkShake = 0;
     /// <summary>

@@ -50,7 +50,7 @@ public class SelectPersonScreen : MonoBehaviour
 	   lowPassValue = Input.acceleration;
 	   needCheckS = true;
 	   // Update only samples the accelerometer once this counter passes 40, so starting at 35
-	   // skips the first 6 frames after the scene loads.
+	   // skips the first 5 frames after the scene loads.
 	   checkShake = 35;
 	   
 	   //Se reinicia el estado de la Earth
