@@ -169,7 +169,7 @@ public class Mission2Screen : MonoBehaviour {
 	void Update () {
 		for (int i = 0; i < Input.touchCount; ++i) {
 			if (Input.GetTouch(i).phase == TouchPhase.Began) {
-				ServerControl.Instance.captureTouch ("Mission2Screen", Input.GetTouch (i).position [0].ToString (), Input.GetTouch (i).position [1].ToString (), System.DateTime.Now);
+				ServerControl.Instance.captureTouch ("Mission2Screen", Input.GetTouch (i).position [0].ToString (System.Globalization.CultureInfo.InvariantCulture), Input.GetTouch (i).position [1].ToString (System.Globalization.CultureInfo.InvariantCulture), System.DateTime.Now);
 			}
 		}
 
